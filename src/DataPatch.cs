@@ -254,7 +254,7 @@ namespace QuZhongJianAccessibility.Patches
             // Drops the first and last character. Example: a 5-character string keeps its middle
             // 3. A single character is kept.
             if (str.Length >= 2) str = str.Substring(1, str.Length - 2);
-            return MangaPatch.StripRichText(str);
+            return GameFinishPatch.StripRichText(str);
         }
 
         private static void CloseDetail()

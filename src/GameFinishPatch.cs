@@ -135,7 +135,7 @@ namespace QuZhongJianAccessibility.Patches
         }
 
         /// <summary>Remove Unity rich text tags like &lt;color=...&gt; and &lt;/color&gt;.</summary>
-        private static string StripRichText(string input)
+        internal static string StripRichText(string input)
         {
             if (string.IsNullOrEmpty(input)) return input;
             // Match <tag=...> or </tag>
