@@ -93,6 +93,8 @@ namespace QuZhongJianAccessibility.Patches
         [HarmonyPostfix]
         public static void UpdatePostfix(GuqinManager __instance)
         {
+            PollResultText(__instance);
+
             // While a focus menu is active, none of the guqin keys act.
             if (Plugin.Focus.IsActive) return;
 

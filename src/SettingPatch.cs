@@ -147,6 +147,7 @@ namespace QuZhongJianAccessibility.Patches
             if (items.Count == 0)
             {
                 DebugLogger.LogAlways("WARNING: No setting controls found!");
+                DumpHierarchy(window.transform, 0);
                 TolkBridge.Speak("设置窗口已打开，但未找到控件");
             }
             else
