@@ -30,7 +30,7 @@ namespace QuZhongJianAccessibility.Tests
     [CollectionDefinition("Host")]
     public class HostCollection : ICollectionFixture<HostFixture> { }
 
-    /// <summary>Each test starts with no focus menu and fresh output, and destroys what it made.</summary>
+    /// <summary>Each test starts with a fresh focus manager and output, and destroys what it made.</summary>
     [Collection("Host")]
     public abstract class HostTest : IDisposable
     {
@@ -40,7 +40,7 @@ namespace QuZhongJianAccessibility.Tests
         protected HostTest(HostFixture host)
         {
             Host = host;
-            Plugin.Focus.Clear();
+            Plugin.Focus = new FocusManager();
             Host.Output.GetStringBuilder().Clear();
         }
 
@@ -65,6 +65,15 @@ namespace QuZhongJianAccessibility.Tests
             var t = Add<UnityEngine.UI.Text>(name, parent);
             t.text = text;
             return t;
+        }
+
+        protected static string SavePath => Path.Combine(Paths.GameRootPath, "save", "qzj.save");
+
+        protected static List<object[]> Listen(EventID id)
+        {
+            var events = new List<object[]>();
+            EventPool.AddListener(id, args => events.Add(args));
+            return events;
         }
 
         /// <summary>One frame with the keys held, then one with them released.</summary>
