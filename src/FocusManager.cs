@@ -77,7 +77,8 @@ namespace QuZhongJianAccessibility
             {
                 if (item?.OnAdjust == null) return;
                 item.OnAdjust(Input.GetKeyDown(KeyCode.LeftArrow) ? -1 : 1);
-                TolkBridge.Speak(item.Label);
+                // An adjust that opened another menu (a tab switch) has announced it already.
+                if (Focused == item) TolkBridge.Speak(item.Label);
             }
             else if (Input.GetKeyDown(KeyCode.Escape) || Input.GetKeyDown(KeyCode.Backspace))
                 _current.OnBack?.Invoke();

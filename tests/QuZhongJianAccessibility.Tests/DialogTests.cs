@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -41,6 +42,28 @@ namespace QuZhongJianAccessibility.Tests
             Assert.Equal("取消", Spoken[2]);
             Assert.False(dialog.gameObject.activeSelf);
             Assert.False(Plugin.Focus.IsActive);
+        }
+
+        [Fact]
+        public void BodyFallsBackToTmpAndButtonLabelsComeFromSiblingsThenChildrenThenNames()
+        {
+            var ignored = Dialog("忽略", null);
+            ignored.WindowId = 0;
+            ignored.gameObject.SetActive(true);
+            Assert.Empty(Output);
+
+            var dialog = Dialog(null, "", "甲");
+            var root = dialog.gameObject;
+            dialog.TMP_dialog = Add<TMP_Text>("TmpContent", root);
+            dialog.TMP_dialog.text = "正文";
+            dialog.btn2 = Add<Button>("Inner", Make("Btn2", root));
+            Add<TMP_Text>("Label", dialog.btn2.gameObject).text = "乙";
+            dialog.btn3 = Add<Button>("Named", Make("Btn3", root));
+            root.SetActive(true);
+            Plugin.Focus.AnnounceMenu();
+            Press(KeyCode.DownArrow);
+            Press(KeyCode.DownArrow);
+            Assert.Equal(new[] { "正文", "Dialog，3个选项，甲", "乙", "Named" }, Spoken);
         }
     }
 }
