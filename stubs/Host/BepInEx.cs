@@ -9,16 +9,9 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
 
-        public BepInPlugin(string GUID, string Name, string Version)
-        {
-            this.GUID = GUID;
-            this.Name = Name;
-            this.Version = Version;
-        }
+        public BepInPlugin(string GUID, string Name, string Version) => this.Name = Name;
     }
 
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
