@@ -30,8 +30,8 @@ public class GuqinManager : MonoBehaviour
     private void Start() { }
     private void Update() { }
     public void PlayGuqin() { }
-    public void HandleGuqinQuiz(List<GuqinNoteType> noteType, List<int> chordNum, List<int> hui) => currRequiredNoteType = noteType;
-    public void HandleQuizCorrect() => currRequiredNoteType = new List<GuqinNoteType>();
+    public void HandleGuqinQuiz(List<GuqinNoteType> noteType, List<int> chordNum, List<int> hui) { }
+    public void HandleQuizCorrect() { }
     public void HandleQuizWrong() { }
     public void StartTutorial() { }
     public void StartPlay() { }
