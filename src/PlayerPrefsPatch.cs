@@ -80,16 +80,16 @@ namespace QuZhongJianAccessibility.Patches
                             var kind = key.GetValueKind(valueName);
                             switch (kind)
                             {
-                                // A DWORD maps to int, a binary value to a float read from its
-                                // first four bytes, and a string to a string. Other kinds are
-                                // ignored, as are binary values shorter than four bytes.
+                                // A DWORD maps to int, a binary value (the engine's UTF-8
+                                // string ending in a zero byte) to a string, and a string to a
+                                // string. Other kinds are ignored.
                                 case RegistryValueKind.DWord:
                                     _ints[stripped] = (int)key.GetValue(valueName);
                                     break;
                                 case RegistryValueKind.Binary:
                                     byte[] bin = (byte[])key.GetValue(valueName);
-                                    if (bin != null && bin.Length >= 4)
-                                        _floats[stripped] = BitConverter.ToSingle(bin, 0);
+                                    if (bin != null)
+                                        _strings[stripped] = Encoding.UTF8.GetString(bin).TrimEnd('\0');
                                     break;
                                 case RegistryValueKind.String:
                                     _strings[stripped] = (string)key.GetValue(valueName);
@@ -158,10 +158,10 @@ namespace QuZhongJianAccessibility.Patches
                     if (line == "[float]") { section = "float"; continue; }
                     if (line == "[string]") { section = "string"; continue; }
 
-                    int sep = line.IndexOf('=');
+                    int sep = rawLine.IndexOf('=');
                     if (sep <= 0 || section == null) continue;
-                    string key = UnescapeKey(line.Substring(0, sep));
-                    string val = line.Substring(sep + 1);
+                    string key = UnescapeKey(rawLine.Substring(0, sep));
+                    string val = rawLine.Substring(sep + 1);
 
                     switch (section)
                     {
@@ -186,16 +186,17 @@ namespace QuZhongJianAccessibility.Patches
             }
         }
 
-        // Escape backslash first, then '=' as \e so the delimiter stays unambiguous.
+        // Escape backslash first, then '=' as \e so the delimiter stays unambiguous. Unescaping
+        // reads each pair once, left to right, so an escaped backslash is never read again.
         private static string EscapeKey(string s) => s.Replace("\\", "\\\\").Replace("=", "\\e");
-        private static string UnescapeKey(string s) => s.Replace("\\e", "=").Replace("\\\\", "\\");
+        private static string UnescapeKey(string s) => System.Text.RegularExpressions.Regex.Replace(s, @"\\[\\e]", m => m.Value == "\\e" ? "=" : "\\");
 
         /// <summary>
         /// Backslash, LF and CR are escaped so each entry stays on one line. A line break becomes
         /// the two characters '\' and 'n'.
         /// </summary>
         private static string EscapeValue(string s) => s.Replace("\\", "\\\\").Replace("\n", "\\n").Replace("\r", "\\r");
-        private static string UnescapeValue(string s) => s.Replace("\\r", "\r").Replace("\\n", "\n").Replace("\\\\", "\\");
+        private static string UnescapeValue(string s) => System.Text.RegularExpressions.Regex.Replace(s, @"\\[\\nr]", m => m.Value == "\\n" ? "\n" : m.Value == "\\r" ? "\r" : "\\");
 
         /// <summary>
         /// Setters only mark the store dirty. Nothing reaches disk until PlayerPrefs.Save or Flush.

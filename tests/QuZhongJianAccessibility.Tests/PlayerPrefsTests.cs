@@ -1,5 +1,5 @@
-using System;
 using System.IO;
+using System.Text;
 using Microsoft.Win32;
 using QuZhongJianAccessibility.Patches;
 using UnityEngine;
@@ -37,12 +37,14 @@ namespace QuZhongJianAccessibility.Tests
         public void EscapedKeysAndMultilineValuesSurviveAReloadAndBadLinesAreDropped()
         {
             PlayerPrefs.SetString(@"a=b\c", "第一行\r\n第二行\\");
+            PlayerPrefs.SetString("path", @"C:\new\red");
             PlayerPrefs.Save();
             File.WriteAllText(SavePath, "orphan=1\n" + File.ReadAllText(SavePath) + "[int]\nbad=x\n=5\nnoequals\n[float]\nf=1.5\nf2=y\n");
 
             PlayerPrefs.DeleteAll();
             PlayerPrefsPatch.Init();
             Assert.Equal("第一行\r\n第二行\\", PlayerPrefs.GetString(@"a=b\c", null));
+            Assert.Equal(@"C:\new\red", PlayerPrefs.GetString("path", null));
             Assert.Equal(1.5f, PlayerPrefs.GetFloat("f", 0f));
             Assert.False(PlayerPrefs.HasKey("bad") || PlayerPrefs.HasKey("f2") || PlayerPrefs.HasKey("orphan") || PlayerPrefs.HasKey(""));
         }
@@ -54,8 +56,7 @@ namespace QuZhongJianAccessibility.Tests
             using (var key = Registry.CurrentUser.CreateSubKey(path))
             {
                 key.SetValue("Stage_h123", 4, RegistryValueKind.DWord);
-                key.SetValue("Speed_h456", BitConverter.GetBytes(0.5f), RegistryValueKind.Binary);
-                key.SetValue("Short_h7", new byte[] { 1, 2 }, RegistryValueKind.Binary);
+                key.SetValue("Name_h456", Encoding.UTF8.GetBytes("琴师\0"), RegistryValueKind.Binary);
                 key.SetValue("Player_h789", "琴师", RegistryValueKind.String);
             }
             try
@@ -63,9 +64,9 @@ namespace QuZhongJianAccessibility.Tests
                 File.Delete(SavePath);
                 PlayerPrefsPatch.Init();
                 Assert.Equal(4, PlayerPrefs.GetInt("Stage", 0));
-                Assert.Equal(0.5f, PlayerPrefs.GetFloat("Speed", 0f));
+                Assert.Equal("琴师", PlayerPrefs.GetString("Name", null));
                 Assert.Equal("琴师", PlayerPrefs.GetString("Player", null));
-                Assert.False(PlayerPrefs.HasKey("Short") || PlayerPrefs.HasKey("Stage_h123"));
+                Assert.False(PlayerPrefs.HasKey("Stage_h123"));
                 Assert.Contains("Stage=4", File.ReadAllText(SavePath));
             }
             finally
