@@ -156,8 +156,8 @@ namespace QuZhongJianAccessibility.Patches
             // Label and state are lambdas, so they read the button's text and state when asked,
             // not when the dialog opened.
             items.Add(new FocusItem(
-                label: () => GetDialogButtonText(button),
-                action: () =>
+                getLabel: () => GetDialogButtonText(button),
+                onActivate: () =>
                 {
                     // Checked again at activation, because the button may have been hidden or
                     // disabled since the dialog opened.
@@ -166,8 +166,8 @@ namespace QuZhongJianAccessibility.Patches
                         button.onClick.Invoke();
                     }
                 },
-                isInteractable: () => button != null && button.gameObject.activeInHierarchy && button.interactable,
-                graphic: graphic));
+                isAlive: () => button != null && button.gameObject.activeInHierarchy && button.interactable,
+                fallbackGraphic: graphic));
         }
 
         private static string GetDialogButtonText(Button button)

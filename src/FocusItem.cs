@@ -26,11 +26,6 @@ namespace QuZhongJianAccessibility
             Graphic = fallbackGraphic;
         }
 
-        public FocusItem(Func<string> label, Action action, Func<bool> isInteractable, Graphic graphic)
-            : this(label, action, isInteractable, null, graphic)
-        {
-        }
-
         public string Label => _getLabel();
 
         public bool IsAlive => _isAlive == null || _isAlive();

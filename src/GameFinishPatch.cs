@@ -89,7 +89,7 @@ namespace QuZhongJianAccessibility.Patches
             var graphic = button.targetGraphic ?? button.GetComponent<Graphic>();
 
             items.Add(new FocusItem(
-                label: () =>
+                getLabel: () =>
                 {
                     if (labelText != null && !string.IsNullOrEmpty(labelText.text))
                         return labelText.text;
@@ -99,15 +99,15 @@ namespace QuZhongJianAccessibility.Patches
                         return txt.text;
                     return button.gameObject.name;
                 },
-                action: () =>
+                onActivate: () =>
                 {
                     // Checked again at activation, since the button may have been hidden or
                     // disabled after the screen opened.
                     if (button != null && button.gameObject.activeInHierarchy && button.interactable)
                         button.onClick.Invoke();
                 },
-                isInteractable: () => button != null && button.gameObject.activeInHierarchy && button.interactable,
-                graphic: graphic));
+                isAlive: () => button != null && button.gameObject.activeInHierarchy && button.interactable,
+                fallbackGraphic: graphic));
         }
 
         // ── Stat helpers ──
