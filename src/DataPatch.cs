@@ -164,7 +164,7 @@ namespace QuZhongJianAccessibility.Patches
                 delta => SwitchEntry(delta));
 
             // 播放原曲按钮
-            Graphic playBtnGraphic2 = (_instance.PlayMusicBG != null)
+            Graphic playBtnGraphic = (_instance.PlayMusicBG != null)
                 ? (_instance.PlayMusicBG.targetGraphic ?? _instance.PlayMusicBG.GetComponent<Graphic>())
                 : null;
             items.Add(new FocusItem(
@@ -181,7 +181,7 @@ namespace QuZhongJianAccessibility.Patches
                 },
                 null,
                 delta => SwitchEntry(delta),
-                playBtnGraphic2
+                playBtnGraphic
             ));
 
             // 返回列表

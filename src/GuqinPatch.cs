@@ -133,7 +133,7 @@ namespace QuZhongJianAccessibility.Patches
 
             // F2 = switch to hard mode
             if (Input.GetKeyDown(KeyCode.F2))
-                ToggleEasyMode(__instance);
+                SwitchToHardMode(__instance);
 
             // F3 = tutorial, F4 = play
             if (Input.GetKeyDown(KeyCode.F3))
@@ -175,7 +175,7 @@ namespace QuZhongJianAccessibility.Patches
             // Marks a quiz as open, so HandleQuizWrong speaks only during one.
             _quizActive = true;
 
-            var sb = "请弹奏：";
+            var prompt = "请弹奏：";
             if (noteType != null && noteType.Count > 0)
             {
                 var names = new List<string>();
@@ -188,21 +188,21 @@ namespace QuZhongJianAccessibility.Patches
                         names.Add(_noteTypeNames[idx]);
                 }
                 if (names.Count > 0)
-                    sb += string.Join("或", names.ToArray());
+                    prompt += string.Join("或", names.ToArray());
             }
             // A -1 anywhere drops the whole string or hui part. E.g. noteType [按音, 泛音], chordNum
             // [3], hui [-1] gives "请弹奏：按音或泛音 第3弦".
             if (chordNum != null && chordNum.Count > 0 && !chordNum.Contains(-1))
             {
-                sb += " 第" + string.Join("或", chordNum.ConvertAll(n => n.ToString()).ToArray()) + "弦";
+                prompt += " 第" + string.Join("或", chordNum.ConvertAll(n => n.ToString()).ToArray()) + "弦";
             }
             if (hui != null && hui.Count > 0 && !hui.Contains(-1))
             {
-                sb += " 第" + string.Join("或", hui.ConvertAll(n => n.ToString()).ToArray()) + "徽";
+                prompt += " 第" + string.Join("或", hui.ConvertAll(n => n.ToString()).ToArray()) + "徽";
             }
 
-            DebugLogger.LogAlways("Guqin quiz: " + sb);
-            TolkBridge.Speak(sb);
+            DebugLogger.LogAlways("Guqin quiz: " + prompt);
+            TolkBridge.Speak(prompt);
         }
 
         // ═══════ HandleQuizCorrect ═══════
@@ -330,7 +330,7 @@ namespace QuZhongJianAccessibility.Patches
             TolkBridge.Speak(s);
         }
 
-        static void ToggleEasyMode(GuqinManager mgr)
+        static void SwitchToHardMode(GuqinManager mgr)
         {
             var easyMgr = GuqinEasyManager.Instance;
             if (easyMgr != null)
