@@ -102,22 +102,21 @@ namespace QuZhongJianAccessibility.Patches
             var items = new List<FocusItem>();
 
             // 1. Offset display（可调节：左右键微调偏移值）
-            UIWindowAdjustMusic w = window;
             items.Add(new FocusItem(
                 () =>
                 {
                     // Shown value is the distance from the base. Example: Offset = InitBarPos +
                     // 0.035 reads "偏移 35毫秒".
-                    float ms = (w.Offset - w.InitBarPos) * 1000f;
+                    float ms = (window.Offset - window.InitBarPos) * 1000f;
                     return $"偏移 {ms:F0}毫秒";
                 },
                 () => { },
-                () => w != null,
+                () => window != null,
                 (int dir) =>
                 {
                     // One step moves the offset by MoveSpeed in the direction of dir.
-                    w.Offset += dir * w.MoveSpeed;
-                    EventPool.Handle(EventID.PlaySound, "Play_snd_UI_Hall_play", w.gameObject);
+                    window.Offset += dir * window.MoveSpeed;
+                    EventPool.Handle(EventID.PlaySound, "Play_snd_UI_Hall_play", window.gameObject);
                 }
             ));
 
@@ -147,10 +146,10 @@ namespace QuZhongJianAccessibility.Patches
                     // Drops pending taps as well as the offset, so a half-finished tap group
                     // cannot leak into the next calibration.
                     _tapSamples.Clear();
-                    w.Offset = w.InitBarPos;
+                    window.Offset = window.InitBarPos;
                     TolkBridge.Speak("已重置，偏移 0毫秒");
                 },
-                () => w != null
+                () => window != null
             ));
 
             // 4. Return button
@@ -160,9 +159,9 @@ namespace QuZhongJianAccessibility.Patches
                 items.Add(new FocusItem(
                     () => "返回",
                     () => {
-                        if (w != null && w.ReturnBtn != null) w.ReturnBtn.onClick.Invoke();
+                        if (window != null && window.ReturnBtn != null) window.ReturnBtn.onClick.Invoke();
                     },
-                    () => w != null && w.ReturnBtn != null,
+                    () => window != null && window.ReturnBtn != null,
                     null,
                     btnGraphic
                 ));
@@ -171,13 +170,13 @@ namespace QuZhongJianAccessibility.Patches
             // Back on this screen does the same as the return item.
             Plugin.Focus.Setup("校准", items, () =>
             {
-                if (w != null && w.ReturnBtn != null)
-                    w.ReturnBtn.onClick.Invoke();
+                if (window != null && window.ReturnBtn != null)
+                    window.ReturnBtn.onClick.Invoke();
             });
 
             // Announce current offset, description + instructions
             string descText = CollectDescriptionText(window);
-            float currentMs = (w.Offset - w.InitBarPos) * 1000f;
+            float currentMs = (window.Offset - window.InitBarPos) * 1000f;
             var sb = new System.Text.StringBuilder();
             sb.Append($"校准，当前偏移 {currentMs:F0}毫秒");
             if (!string.IsNullOrEmpty(descText))
@@ -204,10 +203,9 @@ namespace QuZhongJianAccessibility.Patches
                 if (string.IsNullOrEmpty(t.text) || t.text.Trim().Length < 2) continue;
                 // Skip pure numbers / pure ms
                 string trimmed = t.text.Trim();
-                float dummy;
                 // Bare numbers are skipped along with the millisecond readout, leaving only
                 // descriptive text.
-                if (float.TryParse(trimmed, out dummy)) continue;
+                if (float.TryParse(trimmed, out _)) continue;
                 if (trimmed.EndsWith("毫秒")) continue;
                 // The same text can appear on several components, so each string is spoken once.
                 if (!parts.Contains(trimmed))

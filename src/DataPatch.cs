@@ -207,11 +207,7 @@ namespace QuZhongJianAccessibility.Patches
             if (toggle == null) return;
             Graphic graphic = toggle.targetGraphic ?? toggle.GetComponent<Graphic>();
             items.Add(new FocusItem(
-                () =>
-                {
-                    string content = (toggleText != null && !string.IsNullOrEmpty(toggleText.text)) ? toggleText.text : fallbackLabel;
-                    return content;
-                },
+                () => (toggleText != null && !string.IsNullOrEmpty(toggleText.text)) ? toggleText.text : fallbackLabel,
                 () =>
                 {
                     if (toggle != null)

@@ -115,7 +115,7 @@ namespace QuZhongJianAccessibility.Patches
             if (tmp != null) info += $" [TMP=\"{tmp.text}\"]";
 
             var btn = t.GetComponent<Button>();
-            if (btn != null) info += $" [Button]";
+            if (btn != null) info += " [Button]";
 
             var img = t.GetComponent<Image>();
             if (img != null && img.sprite != null) info += $" [Img={img.sprite.name}]";

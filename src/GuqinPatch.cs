@@ -310,8 +310,7 @@ namespace QuZhongJianAccessibility.Patches
         static void AnnounceState(GuqinManager mgr)
         {
             int idx = (int)_selectedNoteType;
-            string name = (idx >= 0 && idx < _noteTypeNames.Length) ? _noteTypeNames[idx] : _selectedNoteType.ToString();
-            string s = name;
+            string s = (idx >= 0 && idx < _noteTypeNames.Length) ? _noteTypeNames[idx] : _selectedNoteType.ToString();
             if (_selectedNoteType != GuqinNoteType.散音)
             {
                 s += $" 第{_selectedHui}徽";

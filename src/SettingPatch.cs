@@ -93,7 +93,6 @@ namespace QuZhongJianAccessibility.Patches
             if (window.qualityTexts != null && window.qualityTexts.Length > 0)
             {
                 var texts = window.qualityTexts;
-                var w = window;
                 items.Add(new FocusItem(
                     getLabel: () =>
                     {
@@ -109,14 +108,13 @@ namespace QuZhongJianAccessibility.Patches
                         int cur = PlayerprefsData.quality;
                         // Clamped with no wrap; at index 0, pressing left calls nothing.
                         int next = Mathf.Clamp(cur + dir, 0, texts.Length - 1);
-                        if (next != cur) w.SetQuality(next);
+                        if (next != cur) window.SetQuality(next);
                     }
                 ));
             }
 
             if (window.calibrateVal != null)
             {
-                var w = window;
                 items.Add(new FocusItem(
                     getLabel: () =>
                     {
@@ -125,8 +123,8 @@ namespace QuZhongJianAccessibility.Patches
                         return $"偏移 {ms:F0}毫秒";
                     },
                     onActivate: () => { /* no direct activate */ },
-                    isAlive: () => w != null && w.calibrateVal != null,
-                    onAdjust: (int dir) => { w.AdjustDelay(dir * CalibrationStep); }
+                    isAlive: () => window != null && window.calibrateVal != null,
+                    onAdjust: (int dir) => { window.AdjustDelay(dir * CalibrationStep); }
                 ));
             }
 
@@ -162,18 +160,17 @@ namespace QuZhongJianAccessibility.Patches
         private static void AddSlider(List<FocusItem> items, Slider slider, string label)
         {
             if (slider == null || !slider.gameObject.activeInHierarchy) return;
-            var s = slider;
             items.Add(new FocusItem(
-                getLabel: () => $"{label} {Mathf.RoundToInt(s.value * 100f)}%",
+                getLabel: () => $"{label} {Mathf.RoundToInt(slider.value * 100f)}%",
                 onActivate: () => { /* sliders don't have direct activate */ },
-                isAlive: () => s != null && s.gameObject.activeInHierarchy,
+                isAlive: () => slider != null && slider.gameObject.activeInHierarchy,
                 onAdjust: (int dir) =>
                 {
                     // Clamped to the slider's own range. The label rounds value × 100, e.g. 0.35
                     // becomes "35%".
-                    s.value = Mathf.Clamp(
-                        s.value + dir * SliderStep,
-                        s.minValue, s.maxValue);
+                    slider.value = Mathf.Clamp(
+                        slider.value + dir * SliderStep,
+                        slider.minValue, slider.maxValue);
                 }
             ));
             DebugLogger.Log($"Setting item: Slider '{label}' value={slider.value}");
@@ -182,18 +179,17 @@ namespace QuZhongJianAccessibility.Patches
         private static void AddButton(List<FocusItem> items, Button button, string label)
         {
             if (button == null) return;
-            var b = button;
-            var fg = b.targetGraphic ?? b.GetComponent<Graphic>();
+            var fg = button.targetGraphic ?? button.GetComponent<Graphic>();
             items.Add(new FocusItem(
                 getLabel: () => label,
                 onActivate: () =>
                 {
                     // Rechecked at activation because button state can change after the list is
                     // built.
-                    if (b != null && b.gameObject.activeInHierarchy && b.interactable)
-                        b.onClick.Invoke();
+                    if (button != null && button.gameObject.activeInHierarchy && button.interactable)
+                        button.onClick.Invoke();
                 },
-                isAlive: () => b != null && b.gameObject.activeInHierarchy && b.interactable,
+                isAlive: () => button != null && button.gameObject.activeInHierarchy && button.interactable,
                 fallbackGraphic: fg
             ));
             DebugLogger.Log($"Setting item: Button '{label}'");
